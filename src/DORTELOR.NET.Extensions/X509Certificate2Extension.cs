@@ -29,7 +29,7 @@ namespace System.Security.Cryptography.X509Certificates
                 if (extension.Oid.Value == Constants.KEY_USAGE_OID)
                 {
                     //Avoid Regex here due to performance concerns parsing a large amount of certificates
-                    foreach (var keyUsage in ((X509KeyUsageExtension)extension).KeyUsages.ToString().Split(Constants.commaSpaceCharArray))
+                    foreach (var keyUsage in ((X509KeyUsageExtension)extension).KeyUsages.ToString().Split(Constants.commaSpaceCharArray, StringSplitOptions.RemoveEmptyEntries))
                     {
                         keyUsageList.Add((X509KeyUsageFlags)Enum.Parse(typeof(X509KeyUsageFlags), keyUsage));
                     }

@@ -106,6 +106,16 @@ public class ExtensionsTests
     }
 
     [Fact]
+    public void GetKeyUsage_ListsEachUsage()
+    {
+        var both = new X509KeyUsageExtension(X509KeyUsageFlags.DigitalSignature | X509KeyUsageFlags.KeyEncipherment, true);
+        Assert.Equal(new[] { X509KeyUsageFlags.KeyEncipherment, X509KeyUsageFlags.DigitalSignature }, TestCerts.Create("CN=Both", extensions: both).GetKeyUsage());
+        var one = new X509KeyUsageExtension(X509KeyUsageFlags.KeyCertSign, true);
+        Assert.Equal(new[] { X509KeyUsageFlags.KeyCertSign }, TestCerts.Create("CN=One", extensions: one).GetKeyUsage());
+        Assert.Empty(TestCerts.Create("CN=None").GetKeyUsage());
+    }
+
+    [Fact]
     public void CertificateInspection()
     {
         var bare = TestCerts.Create("CN=Bare");
