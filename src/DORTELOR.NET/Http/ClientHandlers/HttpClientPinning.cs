@@ -36,14 +36,14 @@ namespace DORTELOR.NET.Http.ClientHandlers
                 if (string.IsNullOrEmpty(this.ServerCertHash))
                 {
                     this.ServerCertHash = certHash;
-                    this.ServerCertificate = cert;
+                    this.ServerCertificate = new X509Certificate2(cert);
                 }
                 else if (!this.ServerCertHash.Equals(certHash))
                 {
                     if (this.ThrowOnHashMismatch)
                     {
                         throw new ServerCertificateHashMismatchException("Original server certificate is different from certificate used for this connection.",
-                            this.ServerCertificate, cert);
+                            this.ServerCertificate, new X509Certificate2(cert));
                     }
                     else
                     {
