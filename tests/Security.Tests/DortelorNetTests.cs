@@ -135,6 +135,16 @@ public class DortelorNetTests
     }
 
     [Fact]
+    public void OpenFolderAndSelectItem_ThroughTheShellStandIn()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        File.WriteAllText(Path.Combine(folder, "a b.txt"), "");
+        DortelorFile.OpenFolderAndSelectItem(folder, "a b.txt");
+        Assert.Throws<DirectoryNotFoundException>(() => DortelorFile.OpenFolderAndSelectItem(Path.Combine(folder, "missing"), "a b.txt"));
+        Directory.Delete(folder, true);
+    }
+
+    [Fact]
     public async Task SingleInstanceWatcher_SecondInstanceMessagesPrimary()
     {
         var id = "security-tests-" + Guid.NewGuid().ToString("N");
