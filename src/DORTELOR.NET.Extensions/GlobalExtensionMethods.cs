@@ -21,7 +21,7 @@ namespace System
         
         public static Task<T> ApplyAsync<T>(this T obj, Func<T, Task> action)
         {
-            return action(obj).ContinueWith(_ => obj);
+            return action(obj).ContinueWith(t => { t.GetAwaiter().GetResult(); return obj; });
         }
 
         public static TOut Let<TIn, TOut>(this TIn obj, Func<TIn, TOut> func)

@@ -21,7 +21,7 @@ namespace System.Linq
 
         public static T FirstOrNull<T>(this IReadOnlyList<T> collection, Func<T> defaultValue)
         {
-            return collection.FirstOrNull() ?? defaultValue();
+            return collection == null || collection.Count == 0 ? defaultValue() : collection[0] ?? defaultValue();
         }
 
         public static bool IsNullOrEmpty([NotNullWhen(false)] this string s)
@@ -72,7 +72,7 @@ namespace System.Linq
         /// <returns>The second element of the enumerable collection if it has at least two elements; otherwise, the specified default value.</returns>
         public static TSource SecondOrDefault<TSource>(this IEnumerable<TSource> source, TSource defaultValue)
         {
-            return source.SecondOrDefault() ?? defaultValue;
+            return source.Skip(1).FirstOrDefault(defaultValue);
         }
     }
 }

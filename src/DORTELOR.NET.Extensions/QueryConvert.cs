@@ -11,7 +11,7 @@ public class QueryConvert
     /// <summary>
     /// Converts an <c><paramref name="obj"/></c> of type <typeparamref name="T"/> to a querystring
     /// by identifying properties with the <see cref="QueryPropertyAttribute"/> attribute 
-    /// and producing a querystring by concatenating the value of the <c><paramref name="obj"/></c> property
+    /// and producing a querystring by concatenating the URL-encoded value of the <c><paramref name="obj"/></c> property
     /// with the name of the attribute. For <c>IList</c>, e.g. List and Array, all elements are iterated
     /// and appended to the query string using the same query parameter name.
     /// </summary>
@@ -30,7 +30,7 @@ public class QueryConvert
     /// }
     ///
     /// var convertedObjectToQueryString = QueryConvert.SerializeObject(new MyQuery());
-    ///  // convertedObjectToQueryString == MyQueryParam=Parameter Value&amp;MyList=Value1&amp;MyList=Value2&amp;MyIntArray=1&amp;MyIntArray=2&amp;MyIntArray=3
+    ///  // convertedObjectToQueryString == MyQueryParam=Parameter%20Value&amp;MyList=Value1&amp;MyList=Value2&amp;MyIntArray=1&amp;MyIntArray=2&amp;MyIntArray=3
     /// </code>
     /// </example>
     /// <remarks>
@@ -94,11 +94,11 @@ public class QueryConvert
         {
             foreach (var item in (IEnumerable)value)
             {
-                sb.Append($"{paramName}={item}&");
+                sb.Append($"{paramName}={Uri.EscapeDataString($"{item}")}&");
             }
             return;
         }
 
-        sb.Append($"{paramName}={value}&");
+        sb.Append($"{paramName}={Uri.EscapeDataString($"{value}")}&");
     }
 }

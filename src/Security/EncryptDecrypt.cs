@@ -128,7 +128,7 @@ namespace DORTELOR.NET.Cryptography
 
             var aes = Aes.Create();
             aes.Key = key;
-            aes.IV = key.Take(key.Length/2).ToArray();
+            aes.IV = key.Take(aes.BlockSize/8).ToArray();
             aes.Padding = PaddingMode.PKCS7;
             aes.Mode = CipherMode.CBC;
             var result = AesEncrypt(aes, data);
@@ -162,7 +162,7 @@ namespace DORTELOR.NET.Cryptography
 
             var aes = Aes.Create();
             aes.Key = key;
-            aes.IV = key.Take(key.Length/2).ToArray();
+            aes.IV = key.Take(aes.BlockSize/8).ToArray();
             aes.Padding = PaddingMode.PKCS7;
             aes.Mode = CipherMode.CBC;
             var result = AesDecrypt(aes, data);
@@ -181,7 +181,6 @@ namespace DORTELOR.NET.Cryptography
             var decryptor = key.CreateDecryptor();
 
             var result = decryptor.TransformFinalBlock(data, 0, data.Length);
-            key.Clear();
             return result;
         }
 

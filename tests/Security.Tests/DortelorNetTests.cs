@@ -84,6 +84,8 @@ public class DortelorNetTests
         Assert.Null(MediaType.Parse("text/plain").Tree);
 
         Assert.True(type.Equals(MediaType.Parse("Application/vnd.API+JSON;charset=UTF-8"), MediaTypeComparison.Full));
+        Assert.Equal(type, MediaType.Parse("application/vnd.api+json; charset=utf-8"));
+        Assert.Equal(type.GetHashCode(), MediaType.Parse("application/vnd.api+json; charset=utf-8").GetHashCode());
         Assert.False(type.Equals(MediaType.Parse("application/vnd.api+json; charset=ascii"), MediaTypeComparison.Full));
         Assert.True(type.Equals(MediaType.Parse("application/x.api"), MediaTypeComparison.Type | MediaTypeComparison.Name));
         var bare = MediaType.Parse("application/api");

@@ -18,10 +18,10 @@ public class ExtensionsTests
     private class Query
     {
         [QueryProperty("q")]
-        public string Text = "a b";
+        public string Text = "a b&c";
 
         [QueryProperty]
-        public List<string> Tags => new List<string> { "x", "y" };
+        public List<string> Tags => new List<string> { "x", "y=z" };
 
         [QueryProperty]
         public string Missing => null;
@@ -32,8 +32,8 @@ public class ExtensionsTests
     [Fact]
     public void QueryString_JoinsMarkedMembers()
     {
-        Assert.Equal("q=a b&Tags=x&Tags=y", QueryConvert.SerializeObject(new Query()));
-        Assert.Equal("q=a b&Tags=x&Tags=y", new Query().ToQueryString());
+        Assert.Equal("q=a%20b%26c&Tags=x&Tags=y%3Dz", QueryConvert.SerializeObject(new Query()));
+        Assert.Equal("q=a%20b%26c&Tags=x&Tags=y%3Dz", new Query().ToQueryString());
         Assert.Equal("", new object().ToQueryString());
     }
 
@@ -43,6 +43,7 @@ public class ExtensionsTests
         var list = new List<int>().Apply(l => l.Add(1));
         Assert.Same(list, await list.ApplyAsync(l => Task.Run(() => l.Add(2))));
         Assert.Equal("2", list.Let(l => l.Count.ToString()));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => list.ApplyAsync(l => Task.FromException(new InvalidOperationException())));
     }
 
     [Fact]
@@ -66,9 +67,11 @@ public class ExtensionsTests
         Assert.Null(((IReadOnlyList<string>)null).FirstOrNull());
         Assert.Equal("d", new List<string>().FirstOrNull(() => "d"));
         Assert.Equal("a", new[] { "a" }.FirstOrNull(() => "d"));
+        Assert.Equal(5, new List<int>().FirstOrNull(() => 5));
         Assert.Equal("b", new[] { "a", "b" }.SecondOrDefault());
         Assert.Null(new[] { "a" }.SecondOrDefault());
         Assert.Equal("d", new[] { "a" }.SecondOrDefault("d"));
+        Assert.Equal(7, new[] { 1 }.SecondOrDefault(7));
         Assert.Throws<ArgumentNullException>(() => ((string[])null).SecondOrDefault());
         Assert.Equal(new[] { ("a", 0), ("b", 1) }, new[] { "a", "b" }.WithIndex());
         Assert.True(((string)null).IsNullOrEmpty());

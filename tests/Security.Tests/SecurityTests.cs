@@ -38,11 +38,18 @@ public class SecurityTests
     [Fact]
     public void Aes_RoundTripsAndRejectsBadInput()
     {
-        var key = RandomNumberGenerator.GetBytes(32);
         var data = Encoding.UTF8.GetBytes("secret");
-        Assert.Equal(data, EncryptDecrypt.AesDecrypt(key, EncryptDecrypt.AesEncrypt(key, data)));
+        foreach (var size in new[] { 16, 24, 32 })
+        {
+            var sized = RandomNumberGenerator.GetBytes(size);
+            Assert.Equal(data, EncryptDecrypt.AesDecrypt(sized, EncryptDecrypt.AesEncrypt(sized, data)));
+        }
+        var key = RandomNumberGenerator.GetBytes(32);
         using var aes = Aes.Create();
-        Assert.Equal(data, EncryptDecrypt.AesDecrypt(aes, EncryptDecrypt.AesEncrypt(aes, data)));
+        var first = EncryptDecrypt.AesEncrypt(aes, data);
+        var second = EncryptDecrypt.AesEncrypt(aes, data);
+        Assert.Equal(data, EncryptDecrypt.AesDecrypt(aes, first));
+        Assert.Equal(data, EncryptDecrypt.AesDecrypt(aes, second));
 
         Assert.Throws<ArgumentException>(() => EncryptDecrypt.AesEncrypt(Array.Empty<byte>(), data));
         Assert.Throws<ArgumentException>(() => EncryptDecrypt.AesEncrypt(new byte[31], data));

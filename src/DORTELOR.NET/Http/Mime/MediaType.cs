@@ -180,4 +180,11 @@ public record MediaType
 
         return equal;
     }
+
+    /// <summary>
+    /// Compare this media type with another one using <see cref="MediaTypeComparison.Full"/>.
+    /// </summary>
+    public virtual bool Equals(MediaType other) => this.Equals(other, MediaTypeComparison.Full);
+
+    public override int GetHashCode() => StringComparer.OrdinalIgnoreCase.GetHashCode($"{Type}/{Tree}.{Name}+{Suffix}");
 }
