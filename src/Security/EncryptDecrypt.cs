@@ -9,13 +9,13 @@ namespace DORTELOR.NET.Cryptography
     {
         public static byte[] Encrypt(RSA key, byte[] input)
         {
-            var autoKeyCSP = new RSACryptoServiceProvider();
-            autoKeyCSP.FromXmlString(key.ToXmlString(false));
+            var publicKeyCSP = new RSACryptoServiceProvider();
+            publicKeyCSP.FromXmlString(key.ToXmlString(false));
             
             Aes cipher = Aes.Create();
             var aesTransform = cipher.CreateEncryptor();
 
-            var encryptedKey = autoKeyCSP.Encrypt(cipher.Key, false);
+            var encryptedKey = publicKeyCSP.Encrypt(cipher.Key, false);
 
             var encryptedKeyLength = encryptedKey.Length;
             var encryptedKeyLengthBytes = System.BitConverter.GetBytes(encryptedKeyLength);
@@ -50,44 +50,41 @@ namespace DORTELOR.NET.Cryptography
                     cryptoStream.FlushFinalBlock();
                 }
 
-                input = memStream.ToArray();
-
+                return memStream.ToArray();
             }
-
-            return input;
         }
 
         public static byte[] Decrypt(RSA key, byte[] input)
         {
             Aes cipher = Aes.Create();
-            byte[] lengthBytes = new byte[4];
-            byte[] ivBytes = new byte[4];
+            byte[] keyLengthBytes = new byte[4];
+            byte[] ivLengthBytes = new byte[4];
 
             using (var memStream = new MemoryStream(input))
             {
                 memStream.Seek(0, SeekOrigin.Begin);
-                memStream.Read(lengthBytes, 0, 3);
+                memStream.Read(keyLengthBytes, 0, 3);
 
                 memStream.Seek(4, SeekOrigin.Begin);
-                memStream.Read(ivBytes, 0, 3);
+                memStream.Read(ivLengthBytes, 0, 3);
 
 
-                int keyLength = BitConverter.ToInt32(lengthBytes, 0);
-                int ivLength = BitConverter.ToInt32(ivBytes, 0);
+                int keyLength = BitConverter.ToInt32(keyLengthBytes, 0);
+                int ivLength = BitConverter.ToInt32(ivLengthBytes, 0);
 
                 int dataIndex = keyLength + ivLength + 8;
 
                 byte[] keyBytes = new byte[keyLength];
-                byte[] ivBytes2 = new byte[ivLength];
+                byte[] ivBytes = new byte[ivLength];
 
                 memStream.Seek(8, SeekOrigin.Begin);
                 memStream.Read(keyBytes, 0, keyLength);
 
                 memStream.Seek(8 + keyLength, SeekOrigin.Begin);
-                memStream.Read(ivBytes2, 0, ivLength);
+                memStream.Read(ivBytes, 0, ivLength);
 
                 byte[] decryptedKey = key.Decrypt(keyBytes, RSAEncryptionPadding.Pkcs1);
-                var aesTransform = cipher.CreateDecryptor(decryptedKey, ivBytes2);
+                var aesTransform = cipher.CreateDecryptor(decryptedKey, ivBytes);
                 using (var outStream = new MemoryStream())
                 {
                     int bytes = 0;
@@ -144,9 +141,9 @@ namespace DORTELOR.NET.Cryptography
             if(data==null || data.Length==0)
                 throw new ArgumentException("Data cannot be null or empty!", nameof(data));
             
-            var decryptor = key.CreateEncryptor();
+            var encryptor = key.CreateEncryptor();
 
-            return decryptor.TransformFinalBlock(data, 0, data.Length);
+            return encryptor.TransformFinalBlock(data, 0, data.Length);
         }
 
         public static byte[] AesDecrypt(byte[] key, byte[] data)
@@ -180,8 +177,7 @@ namespace DORTELOR.NET.Cryptography
             
             var decryptor = key.CreateDecryptor();
 
-            var result = decryptor.TransformFinalBlock(data, 0, data.Length);
-            return result;
+            return decryptor.TransformFinalBlock(data, 0, data.Length);
         }
 
     }
