@@ -58,11 +58,11 @@ public record MediaType
 
         string? paramPart = null;
 
-        var o = value.IndexOf(';');
-        if(o >= 0)
+        var semicolonIndex = value.IndexOf(';');
+        if(semicolonIndex >= 0)
         {
-            paramPart = value.Substring(o + 1);
-            value = value.Substring(0, o);
+            paramPart = value.Substring(semicolonIndex + 1);
+            value = value.Substring(0, semicolonIndex);
         }
 
         var parameters = ParseParameters(paramPart);
