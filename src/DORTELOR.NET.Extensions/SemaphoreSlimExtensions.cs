@@ -32,15 +32,15 @@ namespace System.Threading
 
     public readonly struct SemaphoreSlimScope : IDisposable
     {
-        private readonly SemaphoreSlim r;
+        private readonly SemaphoreSlim semaphore;
 
         public SemaphoreSlimScope(SemaphoreSlim sem)
         {
-            r = sem;
+            semaphore = sem;
         }
         public void Dispose()
         {
-            r.Release();
+            semaphore.Release();
         }
     }
 }
