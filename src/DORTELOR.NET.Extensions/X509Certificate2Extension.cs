@@ -108,8 +108,7 @@ namespace System.Security.Cryptography.X509Certificates
 
                 if(akidData == null)  return Constants.NOT_FOUND;
                 
-                string akid = akidData.Format(multiLine: false).Split('=')[1];
-                return akid;
+                return akidData.Format(multiLine: false).Split('=')[1];
             }
             catch
             {

@@ -42,8 +42,8 @@ namespace DORTELOR.NET.Cryptography
 
         public static X509Certificate2Collection GetIntermediatesCertificate2Collection(StoreLocation storeLocation, X509Certificate2 issuer)
         {
-            var allDORTELOR = GetIntermediatesCertificate2Collection(storeLocation);
-            return FilterForDORTELORCerts(allDORTELOR, issuer);
+            var allIntermediates = GetIntermediatesCertificate2Collection(storeLocation);
+            return FilterForDORTELORCerts(allIntermediates, issuer);
 
         }
 
